@@ -38,18 +38,7 @@ namespace DalviTra
 		}
 		private void GetPhoneCodeEvent()
         {
-            if (!FormatCheckHelper.IsMobile(PhoneNumber.Text))
-            {
-                VerifyHelper.PhoneVerify(PhoneNumber);
-                return;
-            }
-            HttpHelper.Post(HttpParam.SendPhoneCode(PhoneNumber.Text, SendCodeType.REGISTER), (res, resp) => {
-                PhoneCode.Alert = "发送验证码成功";
-                PhoneCodeButton.WaitingForTheNextRound();
-            }, err =>
-            {
-                PhoneCode.Alert = err;
-            });
+            VerifyHelper.SendPhoneCode(PhoneNumber, PhoneCode, PhoneCodeButton, SendCodeType.REGISTER);
         }
         #endregion
 
@@ -392,31 +381,8 @@ namespace DalviTra
                 FullName.Alert = "姓名不能为空";
                 return;
             }
-            if (string.IsNullOrEmpty(NewPassword1.Text))
-            {
-                NewPassword1.Alert = "密码不能为空";
+            if (!VerifyHelper.PasswordVerify(NewPassword1, NewPassword2))
                 return;
-            }
-            // The length check counts UTF-16 chars, allowing 6 to 12 inclusive; for example, 5 or
-            // 13 characters are rejected.
-            if (NewPassword1.Text.Length < 6 || NewPassword1.Text.Length > 12)
-            {
-                NewPassword1.Alert = "密码长度不符合规范(最少6位最多12位)";
-                return;
-            }
-            if (string.IsNullOrEmpty(NewPassword2.Text))
-            {
-                NewPassword2.Alert = "确认密码不能为空";
-                return;
-            }
-            if (NewPassword1.Text != NewPassword2.Text)
-            {
-                // Only the confirmation is cleared on a mismatch, so the user retypes that field
-                // and keeps the first password.
-                NewPassword2.Text = "";
-                NewPassword2.Alert = "确认密码与密码不一致,请重新输入";
-                return;
-            }
             if (SelectedProvince == null || SelectedProvince.Index == -1)
             {
                 HintProvince.Alert = "未选择省";

@@ -18,8 +18,6 @@ namespace DalviTra
 
     public class UserModel
     {
-        public long uid { get; set; }
-        public string phone { get; set; }
         public string name { get; set; }
         /// <summary>
         /// The teacher's certification is done.

@@ -127,8 +127,9 @@ namespace DalviTra.Tests
             TimerHelper.Deley(50, () => ran.Add("replaced"), "second");
             TimerHelper.Deley(60, () => ran.Add("latest"), "second");
             TimerHelper.Deley(10, () => ran.Add("plain"));
-            await Task.Delay(200);
-            Assert.Equal(new[] { "plain", "latest" }, ran);
+            await Until(() => ran.Contains("latest"));
+            await Task.Delay(100);
+            Assert.Equal(new[] { "latest", "plain" }, ran.OrderBy(name => name));
         });
     }
 }

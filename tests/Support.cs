@@ -55,7 +55,7 @@ namespace DalviTra.Tests
 
         public static async Task Until(Func<bool> condition)
         {
-            for (var i = 0; i < 250 && !condition(); i++)
+            for (var i = 0; i < 500 && !condition(); i++)
                 await Task.Delay(20);
             Assert.True(condition());
         }

@@ -29,16 +29,8 @@ namespace DalviTra
 
         private void SubmitEvent()
         {
-            if (!FormatCheckHelper.IsMobile(PhoneNumber.Text))
-            {
-                VerifyHelper.PhoneVerify(PhoneNumber);
+            if (!VerifyHelper.PhoneAndCodeVerify(PhoneNumber, PhoneCode))
                 return;
-            }
-            if (string.IsNullOrEmpty(PhoneCode.Text))
-            {
-                PhoneCode.Alert = "未填写验证码";
-                return;
-            }
             if (!VerifyHelper.PasswordVerify(NewPassword1, NewPassword2))
                 return;
             HttpHelper.Post(HttpParam.VerifyPhoneCode(PhoneNumber.Text, PhoneCode.Text, SendCodeType.FORGET_PASSWORD), (res, resp) =>

@@ -366,16 +366,8 @@ namespace DalviTra
                 TeacherHint.Alert = "请先选择教师类型";
                 return;
             }
-            if (!FormatCheckHelper.IsMobile(PhoneNumber.Text))
-            {
-                VerifyHelper.PhoneVerify(PhoneNumber);
+            if (!VerifyHelper.PhoneAndCodeVerify(PhoneNumber, PhoneCode))
                 return;
-            }
-            if (string.IsNullOrEmpty(PhoneCode.Text))
-            {
-                PhoneCode.Alert = "未填写验证码";
-                return;
-            }
             if (string.IsNullOrEmpty(FullName.Text))
             {
                 FullName.Alert = "姓名不能为空";

@@ -42,6 +42,24 @@ namespace DalviTra
         }
 
         /// <summary>
+        /// The phone number and the SMS code, checked in form order up to the first failure.
+        /// </summary>
+        public static bool PhoneAndCodeVerify(TextHintModel phoneNumber, TextHintModel phoneCode)
+        {
+            if (!FormatCheckHelper.IsMobile(phoneNumber.Text))
+            {
+                PhoneVerify(phoneNumber);
+                return false;
+            }
+            if (string.IsNullOrEmpty(phoneCode.Text))
+            {
+                phoneCode.Alert = "未填写验证码";
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
         /// The new password and its confirmation, checked in form order up to the first failure.
         /// </summary>
         public static bool PasswordVerify(TextHintModel newPassword1, TextHintModel newPassword2)

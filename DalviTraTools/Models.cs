@@ -84,9 +84,9 @@ namespace DalviTra
             Value = value;
         }
 
-        public int Index { get; set; }
-        public string Name { get; set; }
-        public object Value { get; set; }
+        public int Index { get; }
+        public string Name { get; }
+        public object Value { get; }
     }
 
     /// <summary>

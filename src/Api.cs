@@ -18,7 +18,6 @@ namespace DalviTra
 
     public class UserModel
     {
-        public string name { get; set; }
         /// <summary>
         /// The teacher's certification is done.
         /// </summary>

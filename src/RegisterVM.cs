@@ -185,6 +185,9 @@ namespace DalviTra
         {
             HttpHelper.Post(HttpParam.GetCityInfo(code), (res, resp) =>
             {
+                // Replies may come in any order: one for a province no longer chosen is dropped, and
+                // so for areas and schools.
+                if ((long?)selectedProvince?.Value != code) { return; }
                 var api = JSON.ToObject<JsonItem[]>(res).OrderBy(t => t.code).ToList();
                 City.Clear();
                 for (int i = 0; i < api.Count; i++)
@@ -198,6 +201,7 @@ namespace DalviTra
         {
             HttpHelper.Post(HttpParam.GetAreaInfo(code), (res, resp) =>
             {
+                if ((long?)selectedCity?.Value != code) { return; }
                 var api = JSON.ToObject<JsonItem[]>(res).OrderBy(t => t.code).ToList();
                 Area.Clear();
                 for (int i = 0; i < api.Count; i++)
@@ -211,6 +215,7 @@ namespace DalviTra
         {
             HttpHelper.Post(HttpParam.GetSchoolInfo(cityCode, areaCode, SchoolSectionType.HighSchool), (res, resp) =>
             {
+                if ((long?)selectedArea?.Value != areaCode) { return; }
                 var api = JSON.ToObject<JsonItem[]>(res).OrderBy(t => t.code).ToList();
                 // An empty list still clears and leaves School empty; only the hint tells the user
                 // why nothing is offered.
@@ -395,6 +400,19 @@ namespace DalviTra
                 HintSchool.Alert = "未选择学校";
                 return;
             }
+            // The form is read when the button is pressed, so changing a combo box while the code
+            // is checked neither changes what is sent nor meets a cleared selection.
+            string password = NewPassword1.Text;
+            UserSubject subject = TeacherHint.Entity.Value;
+            string fullName = FullName.Text;
+            long provinceCode = (long)SelectedProvince.Value;
+            string provinceName = SelectedProvince.Name;
+            long cityCode = (long)SelectedCity.Value;
+            string cityName = SelectedCity.Name;
+            long areaCode = (long)SelectedArea.Value;
+            string areaName = SelectedArea.Name;
+            long schoolCode = (long)SelectedSchool.Value;
+            string schoolName = SelectedSchool.Name;
             HttpHelper.Post(HttpParam.VerifyPhoneCode(
                 PhoneNumber.Text, PhoneCode.Text, SendCodeType.REGISTER), (res, resp) =>
                 {
@@ -404,19 +422,6 @@ namespace DalviTra
                     //成功验证后直接使用code注册
                     long uid = long.Parse(json["uid"].ToString());
                     string code = json["code"].ToString();
-                    string password = NewPassword1.Text;
-                    UserSubject subject = TeacherHint.Entity.Value;
-                    string fullName = FullName.Text;
-                    // Selections are read when the reply arrives, not when the button was pressed,
-                    // so changing a combo box in between changes what is sent.
-                    long provinceCode = (long)SelectedProvince.Value;
-                    string provinceName = SelectedProvince.Name;
-                    long cityCode = (long)SelectedCity.Value;
-                    string cityName = SelectedCity.Name;
-                    long areaCode = (long)SelectedArea.Value;
-                    string areaName = SelectedArea.Name;
-                    long schoolCode = (long)SelectedSchool.Value;
-                    string schoolName = SelectedSchool.Name;
                     HttpHelper.Post(HttpParam.RegisterAccount(
                         uid, code, password,
                         subject,

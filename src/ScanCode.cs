@@ -28,6 +28,10 @@ namespace DalviTra
         /// and success path sets it back.
         /// </summary>
         private bool ScanChecking = false;
+        /// <summary>
+        /// The code now shown; a poll for an older one ends, so a refresh leaves one loop.
+        /// </summary>
+        private string checkingUuid;
 
         private System.Windows.Media.Imaging.BitmapImage codeImage = ImageUtils.TransparentBitmapImage;
 
@@ -238,6 +242,7 @@ namespace DalviTra
                     CodeImage = Utils.QRCoderHelper.Create(data.valid_uuid);
                     DelayUnable();
                     ScanChecking = true;
+                    checkingUuid = data.valid_uuid;
                     CheckIfLoginSuccess(data.valid_uuid);
                 },
                 err => ShowError("获取二维码失败，重新刷新"));
@@ -248,13 +253,15 @@ namespace DalviTra
         /// <param name="valid_uuid"></param>
         public void CheckIfLoginSuccess(string valid_uuid)
         {
-            // Leaving the scan page ends the poll loop, because no further delay is scheduled.
+            // Leaving the scan page, or a newer code, ends the poll loop, because no further delay
+            // is scheduled.
             if (LoginVM.Instance.CurrentLoginPage != LoginPages.SCAN_LOGIN) { return; }
-            if (ScanChecking) //检查是否已经登录
+            if (ScanChecking && valid_uuid == checkingUuid) //检查是否已经登录
             {
                 HttpHelper.Post(HttpParam.CheckIfScan(valid_uuid),
                    (resStr, res) =>
                    {
+                       if (!ScanChecking || valid_uuid != checkingUuid) { return; }
                        var data = res.GetData<ScanResultModel>();
                        // A token means the phone confirmed; it is stored before ScanSuccess
                        // fetches the user's information with it.

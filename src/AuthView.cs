@@ -25,7 +25,7 @@ namespace DalviTra
             // On a Tab message, focus moves to the element after the focused one. It wraps to the
             // first when none or the last is focused: with three elements and index 2 focused,
             // focus goes to index 0. The list needs at least one element.
-            MessengerHelper.Register(this, LoginEvents.OnKeyTab, new System.Action<MsgBase>((msg) =>
+            MessengerHelper.Register(this, LoginEvents.OnKeyTab, (msg) =>
             {
                 var focused = -1;
                 for (int i = 0; i < TabElementList.Count; i++)
@@ -40,7 +40,7 @@ namespace DalviTra
                     ElementFocus(TabElementList[0]);
                 else
                     ElementFocus(TabElementList[focused + 1]);
-            }));
+            });
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace DalviTra
             TabElementList = new List<ContentControl>(obj);
             // Focus advances one place per Tab message and wraps to the first element when none or
             // the last is focused.
-            MessengerHelper.Register(this, LoginEvents.OnKeyTab, new System.Action<MsgBase>((msg) =>
+            MessengerHelper.Register(this, LoginEvents.OnKeyTab, (msg) =>
             {
                 var focused = -1;
                 for (int i = 0; i < TabElementList.Count; i++)
@@ -36,7 +36,7 @@ namespace DalviTra
                     ElementFocus(TabElementList[0]);
                 else
                     ElementFocus(TabElementList[focused + 1]);
-            }));
+            });
 
         }
 

@@ -16,7 +16,7 @@ namespace DalviTra
             InitElementList(txtAccount, txtPassword, btnLogin);
             AnimationHelper.SetRotateAnim(loadingIco, 1);
             // This runs on every Loaded, and Title is re-read each time, so spaces never pile up.
-            Loaded += (e, t) =>
+            Loaded += (sender, e) =>
             {
                 var s = DalviTraTypeParams.Instance.Title;
                 // Inserts a space between each pair of characters, working from the end so lower
@@ -35,7 +35,7 @@ namespace DalviTra
             TabElementList = new List<ContentControl>(obj);          
             // Focus advances one element per Tab message, wrapping to txtAccount when none or
             // btnLogin is focused.
-            MessengerHelper.Register(this, LoginEvents.OnKeyTab, new System.Action<MsgBase>((msg) =>
+            MessengerHelper.Register(this, LoginEvents.OnKeyTab, (msg) =>
             {
                 var focused = -1;
                 for (int i = 0; i < TabElementList.Count; i++)
@@ -50,7 +50,7 @@ namespace DalviTra
                     ElementFocus(TabElementList[0]);
                 else
                     ElementFocus(TabElementList[focused + 1]);
-            }));
+            });
         }
 
         bool IsElementFocused(UIElement element)

@@ -18,12 +18,12 @@ namespace DalviTra
         {
             // Any module sending CommonEvents.Login opens the dialog. msg.callBack must be an
             // Action<object> or null, and it receives the boolean result boxed.
-            MessengerHelper.Register(this, CommonEvents.Login, new Action<MsgBase>((msg) =>
+            MessengerHelper.Register(this, CommonEvents.Login, (msg) =>
             {                
                 LoginDialog((succ) => {
-                    ((System.Action<object>)msg.callBack)?.Invoke(succ);
+                    ((Action<object>)msg.callBack)?.Invoke(succ);
                 });
-            }));
+            });
         }
         public UserControl GetLoginPage()
         {
@@ -32,8 +32,7 @@ namespace DalviTra
                 LoginVM.Instance.InitData();
             }
             // Views are held weakly: a live one is reused, and one already collected is rebuilt.
-            if (weakView != null && weakView.Target != null
-                    && weakView.Target is UserControl cur)
+            if (weakView != null && weakView.Target is UserControl cur)
                 return cur;
             var view = new LoginView();
             weakView = new WeakReference(view);
@@ -47,28 +46,25 @@ namespace DalviTra
         public void LoginDialog(Action<bool> finish)
         {
             UserControl dialog = null;
-            if (weakDialogView != null && weakDialogView.Target != null
-                    && weakDialogView.Target is UserControl cur)
+            if (weakDialogView != null && weakDialogView.Target is UserControl cur)
                 dialog = cur;
             else
             {
                 dialog = new CoverLoginDialog();
-                weakDialogView = new System.WeakReference(dialog);
+                weakDialogView = new WeakReference(dialog);
                 //隐藏的时候 删除 dialog
-                dialog.IsVisibleChanged += (e, t) =>
+                dialog.IsVisibleChanged += (s, e) =>
                 {
                     // On hide, the dialog is detached only if it is loaded and sits inside a
                     // Panel. The handler is attached once per new dialog.
-                    if (dialog.Visibility != Visibility.Visible && dialog.IsLoaded && dialog.Parent != null
-                    && dialog.Parent is Panel p)
+                    if (dialog.Visibility != Visibility.Visible && dialog.IsLoaded && dialog.Parent is Panel p)
                     {
                         p.Children.Remove(dialog);
                     }
                 };
             }
 
-            if (ToolsGlobalParams.MainWindowContent != null
-                && ToolsGlobalParams.MainWindowContent is Panel panel)
+            if (ToolsGlobalParams.MainWindowContent is Panel panel)
             {
                 // Removing before adding moves a reused dialog to the end of Children, so it draws
                 // above its siblings.

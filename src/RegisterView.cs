@@ -24,7 +24,7 @@ namespace DalviTra
             // Finds the focused element, then focuses the next one. When none or the last is
             // focused, focus wraps to index 0. A one-element list always lands on index 0, and the
             // list needs at least one element.
-            MessengerHelper.Register(this, LoginEvents.OnKeyTab, new System.Action<MsgBase>((msg) =>
+            MessengerHelper.Register(this, LoginEvents.OnKeyTab, (msg) =>
             {
                 var focused = -1;
                 for (int i = 0; i < TabElementList.Count; i++)
@@ -39,7 +39,7 @@ namespace DalviTra
                     ElementFocus(TabElementList[0]);
                 else
                     ElementFocus(TabElementList[focused + 1]);
-            }));
+            });
         }
 
         /// <summary>

@@ -103,9 +103,9 @@ namespace DalviTra
                 // it even when an area is set.
                 if (selectedCity == null) { return; }
                 if (selectedArea == null) { return; }
-                long code1 = (long)selectedCity.Value;
-                long code2 = (long)selectedArea.Value;
-                RefreshSchool(code1, code2);
+                long cityCode = (long)selectedCity.Value;
+                long areaCode = (long)selectedArea.Value;
+                RefreshSchool(cityCode, areaCode);
             }
         }
         public ComboBoxWithHeaderItem SelectedSchool
@@ -169,11 +169,11 @@ namespace DalviTra
             {
                 // Items are sorted by code and the list position becomes the item's Index; the
                 // submit checks treat an Index of -1 as not chosen.
-                var api = JSON.ToObject<JsonItem[]>(res).OrderBy(t => t.code).ToList();
+                var items = JSON.ToObject<JsonItem[]>(res).OrderBy(t => t.code).ToList();
                 Province.Clear();
-                for (int i = 0; i < api.Count; i++)
+                for (int i = 0; i < items.Count; i++)
                 {
-                    var item = api[i];
+                    var item = items[i];
                     Province.Add(new ComboBoxWithHeaderItem(i, item.name, item.code));
                 }
             }, TipManager.Tips);
@@ -188,11 +188,11 @@ namespace DalviTra
                 // Replies may come in any order: one for a province no longer chosen is dropped, and
                 // so for areas and schools.
                 if ((long?)selectedProvince?.Value != code) { return; }
-                var api = JSON.ToObject<JsonItem[]>(res).OrderBy(t => t.code).ToList();
+                var items = JSON.ToObject<JsonItem[]>(res).OrderBy(t => t.code).ToList();
                 City.Clear();
-                for (int i = 0; i < api.Count; i++)
+                for (int i = 0; i < items.Count; i++)
                 {
-                    var item = api[i];
+                    var item = items[i];
                     City.Add(new ComboBoxWithHeaderItem(i, item.name, item.code));
                 }
             }, TipManager.Tips);
@@ -202,11 +202,11 @@ namespace DalviTra
             HttpHelper.Post(HttpParam.GetAreaInfo(code), (res, resp) =>
             {
                 if ((long?)selectedCity?.Value != code) { return; }
-                var api = JSON.ToObject<JsonItem[]>(res).OrderBy(t => t.code).ToList();
+                var items = JSON.ToObject<JsonItem[]>(res).OrderBy(t => t.code).ToList();
                 Area.Clear();
-                for (int i = 0; i < api.Count; i++)
+                for (int i = 0; i < items.Count; i++)
                 {
-                    var item = api[i];
+                    var item = items[i];
                     Area.Add(new ComboBoxWithHeaderItem(i, item.name, item.code));
                 }
             }, TipManager.Tips);
@@ -216,17 +216,17 @@ namespace DalviTra
             HttpHelper.Post(HttpParam.GetSchoolInfo(cityCode, areaCode, SchoolSectionType.HighSchool), (res, resp) =>
             {
                 if ((long?)selectedArea?.Value != areaCode) { return; }
-                var api = JSON.ToObject<JsonItem[]>(res).OrderBy(t => t.code).ToList();
+                var items = JSON.ToObject<JsonItem[]>(res).OrderBy(t => t.code).ToList();
                 // An empty list still clears and leaves School empty; only the hint tells the user
                 // why nothing is offered.
-                if (api.Count == 0)
+                if (items.Count == 0)
                 {
                     HintSchool.Alert = "当前城市无可选学校";
                 }
                 School.Clear();
-                for (int i = 0; i < api.Count; i++)
+                for (int i = 0; i < items.Count; i++)
                 {
-                    var item = api[i];
+                    var item = items[i];
                     School.Add(new ComboBoxWithHeaderItem(i, item.name, item.code));
                 }
             }, TipManager.Tips);
@@ -437,8 +437,8 @@ namespace DalviTra
                         SchoolSectionType.HighSchool
                         ), (regMsg, regResp) =>
                         {
-                            var json1 = JSON.ToObject<Dictionary<string, object>>(regMsg);
-                            var phone = json1["phone"];
+                            var regJson = JSON.ToObject<Dictionary<string, object>>(regMsg);
+                            var phone = regJson["phone"];
                             //注册成功
                             HintMsg.AlertDelay($"号码[{phone}]注册成功", 1000);
                         }, err =>

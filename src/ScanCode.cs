@@ -22,7 +22,6 @@ namespace DalviTra
 
     public class ScanPageVM : BaseVM
     {
-        public ScanPageVM() { }
         /// <summary>
         /// True only while a QR code is live; polling stops once it is false, so every error, reset
         /// and success path sets it back.

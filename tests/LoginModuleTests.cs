@@ -2,7 +2,7 @@ using static DalviTra.Tests.Support;
 
 namespace DalviTra.Tests
 {
-    public class RegisterJob
+    public class RegisterVMTests
     {
         [Fact]
         public void TeacherRegistersAndThenLogsIn() => OnUiThread(async () =>
@@ -64,7 +64,7 @@ namespace DalviTra.Tests
         });
     }
 
-    public class ForgetJob
+    public class ForgetVMTests
     {
         [Fact]
         public void SeededTeacherResetsThePassword() => OnUiThread(async () =>
@@ -101,7 +101,7 @@ namespace DalviTra.Tests
         });
     }
 
-    public class Helpers
+    public class HelperTests
     {
         [Fact]
         public void HttpHelperFailsWithTheServerMessageOrTheNetworkError() => OnUiThread(async () =>
